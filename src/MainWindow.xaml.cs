@@ -1,6 +1,7 @@
 using NorvoLin.Dienste;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -170,7 +171,7 @@ namespace NorvoLin
                 }
 
                 //Mailpattern prüfen
-                if (!Regex.IsMatch(txtEmail.Text, @"^((?!\.)[\w\-_.]*[^.])(@\w+)(\.\w+){1,2}[^.\W]$", RegexOptions.IgnoreCase))
+                if (!Regex.IsMatch(txtEmail.Text, @"^((?!\.)[\w\-_.]*[^.])(@[\w\-]+)(\.[\w\-]+)+[^.\W]$", RegexOptions.IgnoreCase))
                 {
                     MessageBox.Show("Bitte geben Sie eine gültige E-Mail ein.", "IXRITRA Support", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtEmail.Focus();
@@ -308,7 +309,8 @@ namespace NorvoLin
 
                     using (SmtpClient client = new SmtpClient("smtp.strato.de", 587))
                     {
-                        client.Credentials = new NetworkCredential("noreply@helpdesk.example", "<SMTP_PASSWORD>");
+                        //Das Passwort steht in der App.config, nicht im Programm
+                        client.Credentials = new NetworkCredential("noreply@helpdesk.example", ConfigurationManager.AppSettings["SmtpPasswort"]);
                         client.EnableSsl = true;
                         // The timeout is in milliseconds, so 200000 is 200 seconds, enough time
                         // for large video attachments.
@@ -319,10 +321,17 @@ namespace NorvoLin
 
                     MessageBox.Show("Problembericht erfolgreich verschickt.", "IXRITRA Support", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
+                    //Anhänge schließen, sonst sind die Dateien noch geöffnet und lassen sich nicht löschen
+                    mail.Attachments.Dispose();
+
                     //Bildschirmaufnahme und Zip-Datei löschen
                     DateiLöschen(_videoZiel);
                     DateiLöschen(zipZiel);
                     DateiLöschen(tmppath_logarchive);
+
+                    //Die gelöschte Aufnahme wird beim nächsten Senden nicht mehr angehängt
+                    _videoZiel = null;
+                    lblbtnVideoAufnahme.Content = "Bildschirm-Aufnahme starten";
                 }
             }
             catch (Exception q)
@@ -418,8 +427,12 @@ namespace NorvoLin
         private static string GetOs()
         {
             // First throws if WMI returns no rows; this is not caught in the constructor.
-            return (from x in new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
-                    select x.GetPropertyValue("Caption").ToString()).First();
+            using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+            using (var ergebnisse = searcher.Get())
+            {
+                return (from x in ergebnisse.Cast<ManagementObject>()
+                        select x.GetPropertyValue("Caption").ToString()).First();
+            }
         }
 
         private static string GetGeorgVersion()

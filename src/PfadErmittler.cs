@@ -69,7 +69,7 @@ namespace NorvoLin
         {
             get
             {
-                if (Geo_ProgrammVerzeichnis == null)
+                if (string.IsNullOrEmpty(Geo_ProgrammVerzeichnis))
                     return "";
 
                 var filepath = Path.Combine(Geo_ProgrammVerzeichnis, "Geo8.xml");
@@ -184,14 +184,21 @@ namespace NorvoLin
 
         private static string GetConfigDateiGEO()
         {
-            // Runs inside the static constructor, so an unreadable or malformed Geo8.xml throws
-            // here and makes every later use of PfadErmittler fail.
+            // Runs inside the static constructor, so an unreadable or malformed Geo8.xml must not
+            // throw here: it gives "", like a missing config file.
             if (string.IsNullOrEmpty(Geo_XmlDateiPfad))
                 return "";
 
             var geo8xml = new XmlDocument();
 
-            geo8xml.Load(Geo_XmlDateiPfad);
+            try
+            {
+                geo8xml.Load(Geo_XmlDateiPfad);
+            }
+            catch
+            {
+                return "";
+            }
 
             // The PFAD attribute of the first matching PARAMETER node is the base folder; a
             // missing node or attribute gives null and ends up as "".
