@@ -334,10 +334,10 @@ namespace NorvoLin
                     lblbtnVideoAufnahme.Content = "Bildschirm-Aufnahme starten";
                 }
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
                 //Fehlermeldung anzeigen
-                MessageBox.Show(q.ToString(), "IXRITRA Support", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.ToString(), "IXRITRA Support", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             //Cursor auf Standard setzen und Button wieder frei geben

@@ -112,21 +112,21 @@ namespace NorvoLin
         {
             // Only subfolders whose names begin with one character and an underscore are listed;
             // the regex then keeps just the encoded path forms.
-            var directoriesWithClientIni = GEORG_PATHS
+            var candidateDirectories = GEORG_PATHS
                 .Where(path => Directory.Exists(path))
                 .SelectMany(path => Directory.GetDirectories(path, "?_*"))
                 .Select(path => new DirectoryInfo(path))
                 .Where(info => pathpattern.IsMatch(info.Name))
                 .ToArray();
 
-            if (directoriesWithClientIni.Length == 0)
+            if (candidateDirectories.Length == 0)
                 return null;
 
             DirectoryInfo relevantDirectory = null;
 
-            if (directoriesWithClientIni.Length == 1) 
+            if (candidateDirectories.Length == 1) 
             {
-                relevantDirectory = directoriesWithClientIni[0];
+                relevantDirectory = candidateDirectories[0];
             }
             else 
             {
@@ -134,7 +134,7 @@ namespace NorvoLin
                 // recently wins; folders without that file are never chosen.
                 FileInfo lastWritten=null;
 
-                foreach (var directory in directoriesWithClientIni)
+                foreach (var directory in candidateDirectories)
                 {
                     var clientIni = new FileInfo(Path.Combine(directory.FullName, "ini","Client.ini"));
 
@@ -202,15 +202,15 @@ namespace NorvoLin
 
             // The PFAD attribute of the first matching PARAMETER node is the base folder; a
             // missing node or attribute gives null and ends up as "".
-            var pfad1 = geo8xml.DocumentElement.SelectSingleNode("/Geo8Einstellungen/PFADANGABEN/PARAMETER")?.Attributes["PFAD"]?.InnerText;
+            var basisPfad = geo8xml.DocumentElement.SelectSingleNode("/Geo8Einstellungen/PFADANGABEN/PARAMETER")?.Attributes["PFAD"]?.InnerText;
 
-            if (string.IsNullOrEmpty(pfad1) || !Directory.Exists(pfad1))
+            if (string.IsNullOrEmpty(basisPfad) || !Directory.Exists(basisPfad))
                 return "";
 
-            var pfad2 = Path.Combine(pfad1, "Voreinstellungen", "GEO8.config");
+            var configPfad = Path.Combine(basisPfad, "Voreinstellungen", "GEO8.config");
 
-            if (File.Exists(pfad2))
-                return pfad2;
+            if (File.Exists(configPfad))
+                return configPfad;
 
             return "";
         }
