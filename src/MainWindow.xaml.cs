@@ -232,8 +232,7 @@ namespace NorvoLin
 
                     if (!string.IsNullOrWhiteSpace(_videoZiel))
                     {
-                        Attachment _videoAnhang = new Attachment(_videoZiel);
-                        mail.Attachments.Add(_videoAnhang);
+                        mail.Attachments.Add(new Attachment(_videoZiel));
                     }
 
                     
@@ -269,8 +268,7 @@ namespace NorvoLin
                                 }
                             }
 
-                            Attachment zipAnhang = new Attachment(zipZiel);
-                            mail.Attachments.Add(zipAnhang);
+                            mail.Attachments.Add(new Attachment(zipZiel));
                         }
                         catch
                         {
@@ -291,8 +289,7 @@ namespace NorvoLin
                             // archive; any failure here stops the whole send.
                             ZipFile.CreateFromDirectory(logpath, tmppath_logarchive, CompressionLevel.Optimal, false);
 
-                            Attachment zipAnhang = new Attachment(tmppath_logarchive);
-                            mail.Attachments.Add(zipAnhang);
+                            mail.Attachments.Add(new Attachment(tmppath_logarchive));
                         }
                     }
                     else

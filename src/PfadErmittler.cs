@@ -174,7 +174,7 @@ namespace NorvoLin
                 // value is missing, so callers may receive null or an empty string.
                 var value = Registry.GetValue(@"HKEY_CURRENT_USER\Software\IXRITRA\Geo8.NET", "Serverpfad", "");
 
-                return value?.ToString() ?? null;
+                return value?.ToString();
             }
             catch
             {
